@@ -34,11 +34,11 @@ public class GoogleReCaptchaOptions
         foreach (var dict in _secretKeys)
         {
             // Wildcards are tried in dictionary order and the first match is returned.
-            // "*.devsite.example" matches "a.devsite.example" but also "xdevsite.example", since
-            // only the suffix after "*." is compared.
+            // "*.devsite.example" matches "a.devsite.example" but not "xdevsite.example", since
+            // the suffix compared keeps its leading dot.
             if (dict.Key.StartsWith("*."))
             {
-                var root = dict.Key.Substring(2);
+                var root = dict.Key.Substring(1);
                 if (host.EndsWith(root, StringComparison.Ordinal))
                 {
                     return dict.Value;

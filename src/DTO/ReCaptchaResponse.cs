@@ -31,3 +31,17 @@ internal class GoogleV2ReCapatchaResponse : GoogleReCapatchaResponse
         return IsSuccess;
     }
 }
+
+internal class GoogleV3ReCapatchaResponse : GoogleV2ReCapatchaResponse
+{
+    [JsonPropertyName("action")]
+    public string? Action { get; set; }
+
+    /// <summary>
+    /// V3 replies carry the action the token was made for; it must equal the expected one.
+    /// </summary>
+    public override bool IsCaptchaValid(string? args = null)
+    {
+        return IsSuccess && Action == args;
+    }
+}

@@ -1,0 +1,12 @@
+namespace Jalvavik.Api.Core.Enums;
+
+public enum ResponseErrorCode
+{
+    NoError,
+
+    InvalidFormatError,
+
+    ApplicationError,
+
+    NetworkError
+}
