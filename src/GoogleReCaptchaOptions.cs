@@ -2,6 +2,7 @@ namespace Jalvavik.Api.Auth.ReCaptcha;
 
 public class GoogleReCaptchaOptions
 {
+    public string SiteVerifyUrl { get; set; } = "https://www.google.com/recaptcha/api/siteverify";
 
     public void AddSecretKey(string domain, string secreteKey, ReCaptchaVersion version = ReCaptchaVersion.V2)
     {

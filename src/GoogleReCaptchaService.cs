@@ -40,7 +40,7 @@ internal sealed class GoogleReCaptchaService : IGoogleReCaptchaService
                     { "secret", secretKey.Item1 },
                     { "response", reCaptchaToken }
             });
-        var response = await httpClient.PostAsync("https://www.google.com/recaptcha/api/siteverify", formData);
+        var response = await httpClient.PostAsync(_option.SiteVerifyUrl, formData);
 
         if (response.IsSuccessStatusCode)
         {
