@@ -32,17 +32,17 @@ public class GoogleReCaptchaOptions
             return secretKey;
         }
 
-        foreach (var dict in _secretKeys)
+        foreach (var entry in _secretKeys)
         {
             // Wildcards are tried in dictionary order and the first match is returned.
             // "*.devsite.example" matches "a.devsite.example" but not "xdevsite.example", since
             // the suffix compared keeps its leading dot.
-            if (dict.Key.StartsWith("*."))
+            if (entry.Key.StartsWith("*."))
             {
-                var root = dict.Key.Substring(1);
+                var root = entry.Key.Substring(1);
                 if (host.EndsWith(root, StringComparison.Ordinal))
                 {
-                    return dict.Value;
+                    return entry.Value;
                 }
             }
         }
