@@ -6,7 +6,7 @@ internal abstract class GoogleReCapatchaResponse
     /// <summary>
     /// The argument carries the expected action; each version decides whether to use it.
     /// </summary>
-    public abstract bool IsCaptchaValid(string? args = null);
+    public abstract bool IsCaptchaValid(string? action = null);
 }
 
 internal class GoogleV2ReCapatchaResponse : GoogleReCapatchaResponse
@@ -26,7 +26,7 @@ internal class GoogleV2ReCapatchaResponse : GoogleReCapatchaResponse
     /// <summary>
     /// V2 replies carry no action, so the argument is ignored and only the success flag counts.
     /// </summary>
-    public override bool IsCaptchaValid(string? args = null)
+    public override bool IsCaptchaValid(string? action = null)
     {
         return IsSuccess;
     }
@@ -40,8 +40,8 @@ internal class GoogleV3ReCapatchaResponse : GoogleV2ReCapatchaResponse
     /// <summary>
     /// V3 replies carry the action the token was made for; it must equal the expected one.
     /// </summary>
-    public override bool IsCaptchaValid(string? args = null)
+    public override bool IsCaptchaValid(string? action = null)
     {
-        return IsSuccess && Action == args;
+        return IsSuccess && Action == action;
     }
 }
